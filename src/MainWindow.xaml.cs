@@ -52,18 +52,27 @@ namespace ExcelToSql
 
     private void buttonDrop_Click(object sender, RoutedEventArgs e)
     {
-      ConnectionManager.OnLog("Begin");
-      ConnectionManager.OnLog("SqlDrop");
-      Script.SqlDrop();
-      ConnectionManager.OnLog("End");
+      try
+      {
+        ConnectionManager.OnLog("Begin");
+        ConnectionManager.OnLog("SqlDrop");
+        Script.SqlDrop();
+        ConnectionManager.OnLog("End");
+      }
+      catch(Exception ex)
+      {
+        MessageBox.Show(ex.Message, "Error", MessageBoxButton.OK, MessageBoxImage.Error);
+      }
     }
 
     private void Button_Click(object sender, RoutedEventArgs e)
     {
-      var dialog = new System.Windows.Forms.FolderBrowserDialog();
-      if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+      using (var dialog = new System.Windows.Forms.FolderBrowserDialog())
       {
-        ConnectionManager.Folder = dialog.SelectedPath;
+        if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+        {
+          ConnectionManager.Folder = dialog.SelectedPath;
+        }
       }
     }
 
