@@ -100,8 +100,7 @@ namespace ExcelToSql
         {
             get
             {
-                var result = System.Array.IndexOf(ConnectionStringList, ConnectionManager.ConnectionKey);
-                return result;
+                return System.Array.IndexOf(ConnectionStringList, ConnectionManager.ConnectionKey);
             }
 
             set
