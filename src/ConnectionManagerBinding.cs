@@ -78,9 +78,9 @@ namespace ExcelToSql
 
             set
             {
-                var x = ConnectionManager.ConnectionStringList;
-                x["Default"] = value;
-                ConnectionManager.ConnectionStringList = x;
+                var connectionStringList = ConnectionManager.ConnectionStringList;
+                connectionStringList["Default"] = value;
+                ConnectionManager.ConnectionStringList = connectionStringList;
                 OnPropertyChanged("ConnectionStringDefault");
                 OnPropertyChanged("ConnectionStringList");
                 OnPropertyChanged("ConnectionStringListIndex");
